@@ -48,7 +48,7 @@ namespace AccessControlSystem
                 }
                 catch (Exception)
                 {
-                    // the client went away, as when it cancels a stream of events
+                    // a request it cannot answer, or a client that went away (as when it cancels a stream of events)
                     context.Response.Abort();
                 }
             }
