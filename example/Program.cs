@@ -30,6 +30,7 @@ foreach (var device in sender.GetDevices())
 }
 
 var responses = new NetBoxResponses();
+var eventTypes = EventType.GetEventTypes();
 var streamEvents = new StreamEvents(data =>
 {
     foreach (var eventResponse in responses.ParseEvents(ParseXml.Parse(data)))
@@ -38,7 +39,7 @@ var streamEvents = new StreamEvents(data =>
         foreach (var device in eventResponse.Devices())
         {
             var eventName = EventType.GetDeviceEventName(device.DeviceType, eventResponse.DescriptionName);
-            var eventType = EventType.GetEventTypes().FirstOrDefault(t => t.EventName == eventName);
+            var eventType = eventTypes.FirstOrDefault(t => t.EventName == eventName);
             Console.WriteLine($"  {device.DeviceType} {device.Name}: {eventType?.AccessType ?? EventType.Type.Other}");
         }
     }
