@@ -28,7 +28,7 @@ namespace AccessControl.S2
                     string.IsNullOrWhiteSpace(sessionId) ? null : new XAttribute("sessionid", sessionId),
                     new XElement("COMMAND",
                         new XAttribute("name", commandName),
-                        new XAttribute("num", $"{1}"),
+                        new XAttribute("num", "1"),
                         new XAttribute("dateformat", "tzoffset"),
                         new XElement("PARAMS", parameters)));
                 
