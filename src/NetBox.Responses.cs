@@ -259,7 +259,7 @@ namespace AccessControl.S2
             const DateTimeStyles dateTimeStyles = DateTimeStyles.AssumeLocal;
             var parseSuccess = DateTime.TryParse(element?.Value, CultureInfo.InvariantCulture, dateTimeStyles, out dateTime);
 
-            return parseSuccess ? dateTime : (DateTime?)null;
+            return parseSuccess ? dateTime : null;
 
         }
 

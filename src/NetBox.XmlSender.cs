@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using AccessControl.S2.Dto;
 using AccessControl.S2.Events;
 using AccessControl.S2.XmlSender;
-using Device = AccessControl.S2.Dto.Device;
 
 namespace AccessControl.S2
 {

@@ -20,7 +20,7 @@ namespace AccessControl.S2.XmlSender
 
             using (Stream requestStream = httpWebRequest.GetRequestStream())
             {
-                using (System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(requestStream))
+                using (StreamWriter streamWriter = new StreamWriter(requestStream))
                 {
                     streamWriter.Write(xml);
                     streamWriter.Close();
