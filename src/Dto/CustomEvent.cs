@@ -1,5 +1,3 @@
-using AccessControl.S2.Dto;
-
 namespace AccessControl.S2.Dto
 {
     public class CustomEvent : IDevice

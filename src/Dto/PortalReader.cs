@@ -1,5 +1,3 @@
-using System;
-
 namespace AccessControl.S2.Dto
 {
     public class PortalReader
@@ -9,6 +7,6 @@ namespace AccessControl.S2.Dto
         /// <summary>
         /// Position of this reader within its portal.
         /// </summary>
-        public Int32 PortalOrder { get; set; }
+        public int PortalOrder { get; set; }
     }
 }
